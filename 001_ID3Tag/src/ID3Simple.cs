@@ -76,10 +76,10 @@ namespace ID3Tag
             UInt32 val = 0;
             if (Module1.strlen(code) >= 4)
             {
-                // The first four bytes are read as one native-order integer, so on little-endian
-                // hardware the first character lands in the low byte; codes shorter than four
-                // characters yield 0.
-                val = *(UInt32*)code;
+                // The first character goes into the high byte, as in QuickTime's four-character
+                // codes: 'name' is 0x6E616D65. Codes shorter than four characters yield 0.
+                val = ((UInt32)(byte)code[0] << 24) | ((UInt32)(byte)code[1] << 16) |
+                    ((UInt32)(byte)code[2] << 8) | (byte)code[3];
             }
             return val;
         }
