@@ -905,9 +905,8 @@ namespace IPodCopy
                 addVideo(path);
             }
 
-            // The count message starts at two items, so a single result keeps the previous status
-            // text.
-            if (videoFilesList.Items.Count > 1 || musicFilesList.Items.Count > 1)
+            // The count message shows from the first file found.
+            if (videoFilesList.Items.Count > 0 || musicFilesList.Items.Count > 0)
             {
                 ShowMessage(("" + (musicFilesList.Items.Count + videoFilesList.Items.Count)) + " files were found");
             }
@@ -921,6 +920,48 @@ namespace IPodCopy
                 progressBar.Value = percent;
             }
         } // ShowProgressUI
+
+        private void addMusic(string path)
+        {
+            ListViewItem newItem = null;
+            ID3Simple tag = null;
+            string title = null;
+
+            tag = new ID3Simple(path);
+
+            if (String.IsNullOrEmpty(tag.getTitle()))
+            {
+                // An untitled song is named by its position in the list, for example "song_4".
+                title = "song_" + (musicFilesList.Items.Count + 1);
+            }
+            else
+            {
+                title = tag.getTitle();
+            }
+
+            // The columns are Title, Artist, Album: copyBtn_Click and SetMusicFilter read
+            // SubItems[1] as the artist and SubItems[2] as the album.
+            newItem = new ListViewItem(title);
+            newItem.SubItems.Add(tag.getArtist());
+            newItem.SubItems.Add(tag.getAlbum());
+            newItem.Tag = path;
+            newItem.Checked = true;
+            musicFilesList.Items.Add(newItem);
+
+            if (foundFiles.Length >= musicFilesList.Items.Count)
+            {
+                foundFiles[musicFilesList.Items.Count - 1] = newItem;
+            }
+
+            if (!artistFilterCbx.Items.Contains(tag.getArtist()))
+            {
+                artistFilterCbx.Items.Add(tag.getArtist());
+            }
+            if (!albumFilterCbx.Items.Contains(tag.getAlbum()))
+            {
+                albumFilterCbx.Items.Add(tag.getAlbum());
+            }
+        } // addMusic
 
         private void addVideo(string path)
         {
@@ -1003,6 +1044,38 @@ namespace IPodCopy
             threadRunning = false;
             this.ShowMessage("Ready...");
         } // ProcessCountFiles
+
+        /// <summary>
+        /// Counts the files under path at every level, as scanForFiles counts them in
+        /// tempNumFiles.
+        /// </summary>
+        private int countFiles(string path)
+        {
+            int count = 0;
+            string[] filesAndDirs = null;
+
+            try
+            {
+                filesAndDirs = Directory.GetFileSystemEntries(path);
+                for (int i = 0; i < filesAndDirs.Length; i++)
+                {
+                    if (Directory.Exists(filesAndDirs[i]))
+                    {
+                        count = count + this.countFiles(filesAndDirs[i]);
+                    }
+                    else if (File.Exists(filesAndDirs[i]))
+                    {
+                        count = count + 1;
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                // scanForFiles reports an unreadable folder and counts nothing in it.
+            }
+
+            return count;
+        } // countFiles
 
 
         private bool scanForFiles(string path)
@@ -1594,5 +1667,41 @@ namespace IPodCopy
 		{
             scanForIpodTimer.Enabled = true;
         }
+
+        /// <summary>
+        /// Looks for a connected iPod: the first ready drive whose root holds an iPod_Control
+        /// folder. Its files are counted when it appears; the button is enabled while it stays
+        /// connected and no scan or copy runs.
+        /// </summary>
+        private void scanForIpodTimer_Tick(object sender, System.EventArgs e)
+        {
+            string found = "";
+
+            foreach (DriveInfo drive in DriveInfo.GetDrives())
+            {
+                if (drive.IsReady && Directory.Exists(Path.Combine(drive.RootDirectory.FullName, "iPod_Control")))
+                {
+                    found = drive.RootDirectory.FullName;
+                    break;
+                }
+            }
+
+            if (found.Length > 0)
+            {
+                if (found != ipodDiskName)
+                {
+                    ipodDiskName = found;
+                    ipodBtn.Text = "iPod connected";
+                    this.ProcessCountFiles();
+                }
+                ipodBtn.Enabled = !threadRunning;
+            }
+            else if (ipodDiskName.Length > 0)
+            {
+                ipodDiskName = "";
+                ipodBtn.Enabled = false;
+                ipodBtn.Text = "iPod not connected ";
+            }
+        } // scanForIpodTimer_Tick
     }
 }
