@@ -1167,6 +1167,8 @@ namespace IPodCopy
             threadRunning = false;
             stopRequest = false;
             colorBubblesTimer.Enabled = false;
+            copyBtn.Text = "Copy files to PC";
+            noteGreen.Visible = false;
             bubblesPos = 0;
         } // ProcessCopyFiles
 
@@ -1383,6 +1385,26 @@ namespace IPodCopy
                 }
             }
         } // MyCopy
+
+        /// <summary>
+        /// Creates, level by level, each missing folder of path up to its last backslash. A path
+        /// with no backslash creates nothing.
+        /// </summary>
+        private void SafeCreateDirectory(string path)
+        {
+            string dir = null;
+            int n = path.IndexOf("\\");
+
+            while (n >= 0)
+            {
+                dir = path.Substring(0, n);
+                if (dir.Length > 0 && !Directory.Exists(dir))
+                {
+                    Directory.CreateDirectory(dir);
+                }
+                n = path.IndexOf("\\", n + 1);
+            }
+        } // SafeCreateDirectory
 
         private void SafeCopyFile(string source, string target)
 		{
