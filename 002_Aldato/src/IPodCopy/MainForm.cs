@@ -132,7 +132,7 @@ namespace IPodCopy
                 {
                     // The ad index starts at a value reduced modulo the link count, so it is
                     // always a valid index.
-                    adIterator = (int)(Module1.ml(0) % Advertising.m_AdLink.Length);
+                    adIterator = (int)(Module1.GetCurrentTime(0) % Advertising.m_AdLink.Length);
                 }
                 ID3Simple.InitQT();
                 // This is set only after everything succeeds. Any exception before it disposes the
@@ -1615,14 +1615,20 @@ namespace IPodCopy
 
             adIterator += 1;
 
-            // Wraps at the text count; the link handler indexes m_AdLink with the same iterator.
-            if (adIterator == Advertising.m_AdText.Length)
+            // Wraps at the text count, also when a new list is shorter; the link handler indexes
+            // m_AdLink with the same iterator.
+            if (adIterator >= Advertising.m_AdText.Length)
             {
                 adIterator = 0;
             }
 
             productAd.Text = (string)(Advertising.m_AdText.GetValue(adIterator));
         } // ShowAd
+
+        private void changeAdTimer_Tick(object sender, EventArgs e)
+        {
+            ShowAd();
+        }
 
         public System.Drawing.Icon getAppIcon()
         {
@@ -1632,12 +1638,12 @@ namespace IPodCopy
 
         private void aldatoLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            System.Diagnostics.Process.Start((string)(Aldato.Advertising.m_AdLink.GetValue(adIterator)));
+            System.Diagnostics.Process.Start("http://www.privaren.example");
         }
 
         private void productAd_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start("http://www.privaren.example");
+            System.Diagnostics.Process.Start((string)(Aldato.Advertising.m_AdLink.GetValue(adIterator)));
         }
 
         private void SetVideoFilter()
@@ -1688,6 +1694,7 @@ namespace IPodCopy
 		private void MainForm_Shown(object sender, System.EventArgs e)
 		{
             scanForIpodTimer.Enabled = true;
+            changeAdTimer.Enabled = true;
         }
 
         /// <summary>
