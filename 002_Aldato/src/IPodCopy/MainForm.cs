@@ -122,10 +122,11 @@ namespace IPodCopy
                 spf = new SearchPathForm(searchFolder);
                 bubblesPos = 0;//0-27
                 switchDetails.ImageIndex = 1;
-                filesTab.Visible = false;
                 // The form starts in the collapsed state, matching ImageIndex 1, which
-                // switchDetails_Click treats as collapsed.
+                // switchDetails_Click treats as collapsed. It shrinks before the tab is hidden:
+                // Mono moves only visible anchored controls.
                 this.Size = new Size(Size.Width, Size.Height - filesTab.Size.Height);
+                filesTab.Visible = false;
 
                 m_Ad = new Advertising(m_ProductId, m_sVersion);
                 if (Advertising.m_AdLink.Length > 0)
@@ -1545,10 +1546,12 @@ namespace IPodCopy
             if (switchDetails.ImageIndex == 0)
             {
                 switchDetails.ImageIndex = 1;
-                filesTab.Visible = false;
                 // The form shrinks and grows by the tab height, keeping the top controls in place.
-                // The two branches must stay symmetric, or the height drifts with each toggle.
+                // The two branches must stay symmetric, or the height drifts with each toggle. The
+                // tab is visible while the form resizes, as Mono moves only visible anchored
+                // controls.
                 this.Size = new Size(Size.Width, Size.Height - filesTab.Size.Height);
+                filesTab.Visible = false;
             }
             else
             {
