@@ -90,6 +90,7 @@ namespace IPodCopy.Tests
                 SetFolders(music, video, true);
                 Ui.Scan(form, Ui.IPod);
                 Song(form, "ALPH.mp3").Text = "Why? A/B: C*";
+                Song(form, "BETA.mp3").Checked = false;
                 ListViewItem untagged = Song(form, "NOTG.mp3");
                 Copy(form);
 
@@ -116,6 +117,7 @@ namespace IPodCopy.Tests
                 SetFolders(music, video, false);
                 Ui.Scan(form, Ui.IPod);
                 Song(form, "NOTG.mp3").Checked = false;
+                Song(form, "BETA.mp3").Checked = false;
                 Copy(form);
 
                 Assert.Equal(new[] { "Band_First_Alpha.mp3", "Ensemble_Second_Caf\u00E9 Noir.m4a" },

@@ -56,19 +56,19 @@ namespace IPodCopy.Tests
                 ListView video = Ui.Get<ListView>(form, "videoFilesList");
                 ListViewItem untagged = music.Items.Cast<ListViewItem>().Single(i => ((string)i.Tag).EndsWith("NOTG.mp3"));
                 Assert.Equal("song_" + (untagged.Index + 1), untagged.Text);
-                Assert.Equal(new[] { "Alpha", "Caf\u00E9 Noir", untagged.Text }.OrderBy(t => t), Column(music, 0));
-                Assert.Equal(new[] { "", "Band", "Ensemble" }, Column(music, 1));
-                Assert.Equal(new[] { "", "First", "Second" }, Column(music, 2));
+                Assert.Equal(new[] { "Alpha", "Beta", "Caf\u00E9 Noir", untagged.Text }.OrderBy(t => t), Column(music, 0));
+                Assert.Equal(new[] { "", "Band", "Band", "Ensemble" }, Column(music, 1));
+                Assert.Equal(new[] { "", "First", "First", "Second" }, Column(music, 2));
                 Assert.True(music.Items.Cast<ListViewItem>().All(i => i.Checked));
                 Assert.Equal(new[] { "Clip One" }, Column(video, 0));
                 Assert.Equal(new[] { "0.00 Mb" }, Column(video, 1));
 
                 Assert.Equal(new object[] { "", "Band", "Ensemble" }, Ui.Get<ComboBox>(form, "artistFilterCbx").Items.Cast<object>().ToArray());
                 Assert.Equal(new object[] { "", "First", "Second" }, Ui.Get<ComboBox>(form, "albumFilterCbx").Items.Cast<object>().ToArray());
-                Assert.Equal("4 files were found", Ui.Get<Label>(form, "status").Text);
-                // Five files, the device's text file among them; the last one seen shows 100%.
-                Assert.Equal(5, Ui.Get<int>(form, "numFiles"));
-                Assert.Equal(5, Ui.Get<int>(form, "tempNumFiles"));
+                Assert.Equal("5 files were found", Ui.Get<Label>(form, "status").Text);
+                // Six files, the device's text file among them; the last one seen shows 100%.
+                Assert.Equal(6, Ui.Get<int>(form, "numFiles"));
+                Assert.Equal(6, Ui.Get<int>(form, "tempNumFiles"));
             }
         }
 
@@ -77,7 +77,7 @@ namespace IPodCopy.Tests
         {
             using (MainForm form = Ui.NewForm())
             {
-                Ui.Scan(form, Path.Combine(Ui.Music, "F01"));
+                Ui.Scan(form, Path.Combine(Ui.Music, "F02"));
                 Assert.Equal("1 files were found", Ui.Get<Label>(form, "status").Text);
             }
         }
@@ -96,7 +96,7 @@ namespace IPodCopy.Tests
                 TextBox videoTitle = Ui.Get<TextBox>(form, "videoTitleFilter");
 
                 artist.Text = "Band";
-                Assert.Equal(new[] { "Alpha" }, Column(music, 0));
+                Assert.Equal(new[] { "Alpha", "Beta" }, Column(music, 0));
                 album.Text = "Second";
                 Assert.Empty(music.Items);
                 artist.Text = "";
@@ -105,7 +105,7 @@ namespace IPodCopy.Tests
                 title.Text = "CAF";
                 Assert.Equal(new[] { "Caf\u00E9 Noir" }, Column(music, 0));
                 title.Text = "";
-                Assert.Equal(3, music.Items.Count);
+                Assert.Equal(4, music.Items.Count);
 
                 videoTitle.Text = "one";
                 Assert.Equal(new[] { "Clip One" }, Column(video, 0));
