@@ -61,11 +61,6 @@ namespace IPodCopy.Tests
             Ui.Set(null, "createDirForAlbum", artistAndAlbumDirs);
         }
 
-        private static ListViewItem Song(MainForm form, string file)
-        {
-            return Ui.Get<ListView>(form, "musicFilesList").Items.Cast<ListViewItem>().Single(i => ((string)i.Tag).EndsWith(file));
-        }
-
         private static void Copy(MainForm form)
         {
             Ui.Call(form, "copyBtn_Click", null, EventArgs.Empty);
@@ -89,9 +84,9 @@ namespace IPodCopy.Tests
             {
                 SetFolders(music, video, true);
                 Ui.Scan(form, Ui.IPod);
-                Song(form, "ALPH.mp3").Text = "Why? A/B: C*";
-                Song(form, "BETA.mp3").Checked = false;
-                ListViewItem untagged = Song(form, "NOTG.mp3");
+                Ui.Song(form, "ALPH.mp3").Text = "Why? A/B: C*";
+                Ui.Song(form, "BETA.mp3").Checked = false;
+                ListViewItem untagged = Ui.Song(form, "NOTG.mp3");
                 Copy(form);
 
                 Assert.Equal(File.ReadAllBytes(Path.Combine(Ui.Music, "F00", "ALPH.mp3")),
@@ -116,8 +111,8 @@ namespace IPodCopy.Tests
             {
                 SetFolders(music, video, false);
                 Ui.Scan(form, Ui.IPod);
-                Song(form, "NOTG.mp3").Checked = false;
-                Song(form, "BETA.mp3").Checked = false;
+                Ui.Song(form, "NOTG.mp3").Checked = false;
+                Ui.Song(form, "BETA.mp3").Checked = false;
                 Copy(form);
 
                 Assert.Equal(new[] { "Band_First_Alpha.mp3", "Ensemble_Second_Caf\u00E9 Noir.m4a" },

@@ -54,7 +54,7 @@ namespace IPodCopy.Tests
 
                 ListView music = Ui.Get<ListView>(form, "musicFilesList");
                 ListView video = Ui.Get<ListView>(form, "videoFilesList");
-                ListViewItem untagged = music.Items.Cast<ListViewItem>().Single(i => ((string)i.Tag).EndsWith("NOTG.mp3"));
+                ListViewItem untagged = Ui.Song(form, "NOTG.mp3");
                 Assert.Equal("song_" + (untagged.Index + 1), untagged.Text);
                 Assert.Equal(new[] { "Alpha", "Beta", "Caf\u00E9 Noir", untagged.Text }.OrderBy(t => t), Column(music, 0));
                 Assert.Equal(new[] { "", "Band", "Band", "Ensemble" }, Column(music, 1));

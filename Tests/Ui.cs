@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -130,6 +131,12 @@ namespace IPodCopy.Tests
             MainForm form = new MainForm();
             Assert.NotEqual(IntPtr.Zero, form.Handle);
             return form;
+        }
+
+        /// <summary>The song listed for the file whose name ends in file.</summary>
+        public static ListViewItem Song(MainForm form, string file)
+        {
+            return Get<ListView>(form, "musicFilesList").Items.Cast<ListViewItem>().Single(i => ((string)i.Tag).EndsWith(file));
         }
 
         /// <summary>Scans folder as the iPod button does, once the timer has counted its files.</summary>
