@@ -120,6 +120,15 @@ namespace IPodCopy.Tests
                 Assert.Equal(File.ReadAllBytes(Path.Combine(Ui.Music, "F02", "CLIP.mp4")),
                     File.ReadAllBytes(Path.Combine(video, "Clip One.mp4")));
                 Assert.Empty(dialogs.Texts);
+
+                // A copy stopped in the middle of a file, then started again, copies all of it.
+                string big = Path.Combine(dir, "big.mp4");
+                File.WriteAllBytes(big, new byte[10000]);
+                Ui.Set(null, "stopRequest", true);
+                Ui.Call(form, "SafeCopyFile", big, video + "\\big.mp4");
+                Ui.Set(null, "stopRequest", false);
+                Ui.Call(form, "SafeCopyFile", big, video + "\\big.mp4");
+                Assert.Equal(10000, new FileInfo(Path.Combine(video, "big.mp4")).Length);
             }
         }
     }

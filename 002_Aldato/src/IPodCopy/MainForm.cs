@@ -1339,6 +1339,7 @@ namespace IPodCopy
             byte[] b = null;
             int bytesRead = 0;
             int bufferSize = 0;
+            bool complete = false;
             Exception e = null;
 
 			FileStream from = new FileStream(source, FileMode.Open);
@@ -1371,6 +1372,7 @@ namespace IPodCopy
                         }
                     }
                     while (!(bytesRead <= 0 || stopRequest));
+                    complete = from.Position == from.Length;
                 }
                 catch (Exception ex)
                 {
@@ -1382,6 +1384,12 @@ namespace IPodCopy
                     {
                         from.Close();
                         to.Close();
+                        // A copy stopped or failed before the end of the source leaves no
+                        // truncated target that the next copy would skip as existing.
+                        if (!complete)
+                        {
+                            File.Delete(target);
+                        }
                     }
                 }
             }
