@@ -49,8 +49,14 @@ namespace IPodCopy.Tests
         public void ScanListsSongsAndVideosByTheirTags()
         {
             using (MainForm form = Ui.NewForm())
+            using (Dialogs dialogs = new Dialogs())
             {
-                Ui.Scan(form, Ui.IPod);
+                // Another program has the video open and lets others only read it.
+                using (new FileStream(Path.Combine(Ui.Music, "F02", "CLIP.mp4"), FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    Ui.Scan(form, Ui.IPod);
+                }
+                Assert.Empty(dialogs.Texts);
 
                 ListView music = Ui.Get<ListView>(form, "musicFilesList");
                 ListView video = Ui.Get<ListView>(form, "videoFilesList");

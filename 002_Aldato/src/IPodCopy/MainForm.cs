@@ -986,7 +986,7 @@ namespace IPodCopy
                     title = tag.getTitle();
                 }
 
-                fs = new FileStream(path, FileMode.Open);
+                fs = new FileStream(path, FileMode.Open, FileAccess.Read);
                 // The size is shown in megabytes with two decimals: 3,145,728 bytes shows as "3.00
                 // Mb".
                 double size = fs.Length / (1024.0 * 1024);
@@ -1342,7 +1342,7 @@ namespace IPodCopy
             bool complete = false;
             Exception e = null;
 
-			FileStream from = new FileStream(source, FileMode.Open);
+			FileStream from = new FileStream(source, FileMode.Open, FileAccess.Read);
 			to = null;
 
             try
