@@ -1352,6 +1352,7 @@ namespace IPodCopy
             catch (Exception ex)
             {
                 e = ex;
+                from.Close();
                 MessageBox.Show(e.Message + ": " + target);
             }
 
