@@ -823,6 +823,14 @@ namespace IPodCopy
             if (MessageBox.Show("Are you sure you want to exit?", "Exit", MessageBoxButtons.YesNo) == DialogResult.Yes)
             {
                 e.Cancel = false;
+                // A running scan or copy is stopped, and its end awaited, before the window goes;
+                // a copy stopped this way removes its unfinished file.
+                stopRequest = true;
+                while (threadRunning)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(50);
+                }
             }
             else
             {
