@@ -130,7 +130,7 @@ namespace Aldato
             while(sAd.Length>0)
             {
                 nIndex = sAd.IndexOf("\n");
-                if(nIndex>0)
+                if(nIndex>=0)
                 {
                     sItem = sAd.Substring(0,nIndex);
                     sAd = sAd.Substring(nIndex+1);
