@@ -1,6 +1,6 @@
 /*
  * Stand-in for QuickTime for Windows (QTMLClient.dll), which cannot be had here.
- * It exports only the calls that ID3Tag's Module1 declares. A movie is the file opened
+ * It exports only the calls that ID3Tag's NativeMethods declares. A movie is the file opened
  * through TagLib's C binding, and the movie's metadata holds the file's title, artist,
  * album, year and genre as UTF-8 items under iTunes' short-form keys.
  */

@@ -36,14 +36,14 @@ namespace ID3Tag
         {
             // Framework setup must run in this order, and before any instance is built from a
             // file; DisposeQT undoes it in reverse.
-            Module1.InitializeQTML(0);
-            Module1.EnterMovies();
+            NativeMethods.InitializeQTML(0);
+            NativeMethods.EnterMovies();
         }
 
         public static void DisposeQT()
         {
-            Module1.ExitMovies();
-            Module1.TerminateQTML ();
+            NativeMethods.ExitMovies();
+            NativeMethods.TerminateQTML ();
         }
 
         public String getTitle()
@@ -74,7 +74,7 @@ namespace ID3Tag
         private static unsafe UInt32 fourCharToLong(sbyte* code)
         {
             UInt32 val = 0;
-            if (Module1.strlen(code) >= 4)
+            if (NativeMethods.strlen(code) >= 4)
             {
                 // The first character goes into the high byte, as in QuickTime's four-character
                 // codes: 'name' is 0x6E616D65. Codes shorter than four characters yield 0.

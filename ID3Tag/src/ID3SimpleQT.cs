@@ -20,7 +20,7 @@ namespace ID3Tag
         /// </summary>
         private unsafe void qtGetID3Tag(String file)
         {
-            Module1.FSSpec spec;
+            NativeMethods.FSSpec spec;
             short refNum = 0;
             short resId = 0;
             short err;
@@ -30,20 +30,20 @@ namespace ID3Tag
 
             fixed (byte* p = path)
             {
-                err = Module1.NativePathNameToFSSpec((sbyte*)p, &spec, 0);
+                err = NativeMethods.NativePathNameToFSSpec((sbyte*)p, &spec, 0);
             }
-            if (err != 0 || Module1.OpenMovieFile(&spec, &refNum, fsRdPerm) != 0)
+            if (err != 0 || NativeMethods.OpenMovieFile(&spec, &refNum, fsRdPerm) != 0)
             {
                 return;
             }
-            err = Module1.NewMovieFromFile(&movie, refNum, &resId, null, newMovieActive, null);
-            Module1.CloseMovieFile(refNum);
+            err = NativeMethods.NewMovieFromFile(&movie, refNum, &resId, null, newMovieActive, null);
+            NativeMethods.CloseMovieFile(refNum);
             if (err != 0)
             {
                 return;
             }
 
-            if (Module1.QTCopyMovieMetaData(movie, &metaData) == 0)
+            if (NativeMethods.QTCopyMovieMetaData(movie, &metaData) == 0)
             {
                 // iTunes' keys; the copyright sign is one byte, 0xA9, in a four-character code.
                 title = getMetaDataValue(metaData, "\u00A9nam");
@@ -51,9 +51,9 @@ namespace ID3Tag
                 album = getMetaDataValue(metaData, "\u00A9alb");
                 year = getMetaDataValue(metaData, "\u00A9day");
                 genre = getMetaDataValue(metaData, "\u00A9gen");
-                Module1.QTMetaDataRelease(metaData);
+                NativeMethods.QTMetaDataRelease(metaData);
             }
-            Module1.DisposeMovie(movie);
+            NativeMethods.DisposeMovie(movie);
         }
 
         private unsafe String getMetaDataValue(IntPtr metaData, String key)
@@ -70,11 +70,11 @@ namespace ID3Tag
             code[4] = 0;
             UInt32 keyValue = fourCharToLong(code);
 
-            if (Module1.QTMetaDataGetNextItem(metaData, kQTMetaDataStorageFormatWildcard, 0,
+            if (NativeMethods.QTMetaDataGetNextItem(metaData, kQTMetaDataStorageFormatWildcard, 0,
                     kQTMetaDataKeyFormatiTunesShortForm, (byte*)&keyValue, sizeof(UInt32), &item) != 0 ||
-                Module1.QTMetaDataGetItemProperty(metaData, item, kPropertyClass_MetaDataItem,
+                NativeMethods.QTMetaDataGetItemProperty(metaData, item, kPropertyClass_MetaDataItem,
                     kQTMetaDataItemPropertyID_DataType, sizeof(UInt32), &dataType, null) != 0 ||
-                Module1.QTMetaDataGetItemValue(metaData, item, null, 0, &size) != 0 || size == 0)
+                NativeMethods.QTMetaDataGetItemValue(metaData, item, null, 0, &size) != 0 || size == 0)
             {
                 return "";
             }
@@ -82,7 +82,7 @@ namespace ID3Tag
             byte[] value = new byte[size];
             fixed (byte* v = value)
             {
-                if (Module1.QTMetaDataGetItemValue(metaData, item, v, size, &size) != 0)
+                if (NativeMethods.QTMetaDataGetItemValue(metaData, item, v, size, &size) != 0)
                 {
                     return "";
                 }

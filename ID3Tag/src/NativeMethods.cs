@@ -6,7 +6,7 @@ namespace ID3Tag
     /// <summary>
     /// The native calls of QuickTime for Windows (QTMLClient.dll) and of the C runtime (msvcrt.dll).
     /// </summary>
-    internal static unsafe class Module1
+    internal static unsafe class NativeMethods
     {
         // An FSSpec in QuickTime's 2-byte packing; on Windows its name holds the whole native path
         // as a Pascal string.
