@@ -90,7 +90,7 @@ namespace IPodCopy.Tests
                 }
                 string list = File.ReadAllText(Path.Combine(Ui.Root, "stubs", "ads.txt"));
                 Assert.Equal(list.Substring("NEWVERSION".Length), Registry.GetValue(Key, "ad", ""));
-                Assert.InRange((int)Registry.GetValue(Key, "time24", 0), Module1.GetCurrentTime(0) - 60, Module1.GetCurrentTime(0));
+                Assert.InRange((int)Registry.GetValue(Key, "time24", 0), Clock.GetCurrentTime(0) - 60, Clock.GetCurrentTime(0));
                 Assert.Equal(new[] {
                     "Audio Extractor - saves the sound track of a movie as mp3",
                     "Slideshow Maker - turns your photos into a video, with music",

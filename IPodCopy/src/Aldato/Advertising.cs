@@ -188,7 +188,7 @@ namespace Aldato
             sData = "";
             // 604800 seconds is one week. Because m_bHttpError is static, one failed request stops
             // every later check in this process, for all instances.
-            if ((Module1.GetCurrentTime(0) - m_LastUpdate) > (24*60*60*7) && !m_bHttpError)
+            if ((Clock.GetCurrentTime(0) - m_LastUpdate) > (24*60*60*7) && !m_bHttpError)
             {
                 try
                 {
@@ -231,7 +231,7 @@ namespace Aldato
                                 "ad", sData);
                             Registry.SetValue(sKey,
                                 "time" + string.Format("{0:D}", m_prodId),
-                                Module1.GetCurrentTime(0),RegistryValueKind.DWord);
+                                Clock.GetCurrentTime(0),RegistryValueKind.DWord);
                             // This rereads the registry, so the static arrays now hold the list
                             // just saved.
                             InitAdList();

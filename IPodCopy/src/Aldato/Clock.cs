@@ -2,7 +2,7 @@ using System;
 
 namespace Aldato
 {
-    public class Module1
+    public class Clock
     {
         private static readonly DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 

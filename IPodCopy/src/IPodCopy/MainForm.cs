@@ -133,7 +133,7 @@ namespace IPodCopy
                 {
                     // The ad index starts at a value reduced modulo the link count, so it is
                     // always a valid index.
-                    adIterator = (int)(Module1.GetCurrentTime(0) % Advertising.m_AdLink.Length);
+                    adIterator = (int)(Clock.GetCurrentTime(0) % Advertising.m_AdLink.Length);
                 }
                 ID3Simple.InitQT();
                 // This is set only after everything succeeds. Any exception before it disposes the
