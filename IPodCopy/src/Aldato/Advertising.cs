@@ -49,7 +49,7 @@ namespace Aldato
         }
         #region Component Designer generated code
 	    //Component overrides dispose to clean up the component list.
-	    private void ns() 
+	    private void ReleaseResources() 
 	    {
 		    if (components != null) 
 		    {
@@ -67,7 +67,7 @@ namespace Aldato
             {
                 try
                 {
-                    ns();
+                    ReleaseResources();
                 }
                 finally
                 {
