@@ -107,7 +107,7 @@ namespace IPodCopy
         static extern bool InsertMenuW(IntPtr hMenu, Int32 wPosition, Int32 wFlags, Int32 wIDNewItem, string lpNewItem);
 		
 		public MainForm()
-		{   bool disposeOnError = false;
+		{   bool initialized = false;
 
             try
             {
@@ -138,11 +138,11 @@ namespace IPodCopy
                 ID3Simple.InitQT();
                 // This is set only after everything succeeds. Any exception before it disposes the
                 // form in the finally block while still propagating.
-                disposeOnError = true;
+                initialized = true;
             }
             finally
             {
-                if (!disposeOnError)
+                if (!initialized)
                 {
                     base.Dispose(true);
                 }
