@@ -1220,7 +1220,7 @@ namespace IPodCopy
         private void copyBtn_Click(object sender, System.EventArgs e)
         {
 
-            string album = null;
+            string fileName = null;
             int c = 0;
             string dir = null;
             string file = null;
@@ -1246,7 +1246,7 @@ namespace IPodCopy
                     {
                         sourceFiles[c] = ((string)(musicFilesList.Items[i].Tag));
                         dir = "";
-                        album = "";
+                        fileName = "";
 
                         // SubItems[1] is the artist and SubItems[2] the album, following the
                         // column order Title, Artist, Album. Items built elsewhere must keep that
@@ -1262,7 +1262,7 @@ namespace IPodCopy
                             }
                             else
                             {
-                                album = "" + (album + musicFilesList.Items[i].SubItems[1].Text);
+                                fileName = "" + (fileName + musicFilesList.Items[i].SubItems[1].Text);
                             }
                         } // if musicFilesList.Items
 
@@ -1274,25 +1274,25 @@ namespace IPodCopy
                             }
                             else
                             {
-                                if (album.Length > 0)
+                                if (fileName.Length > 0)
                                 {
-                                    album = "" + (album + "_");
+                                    fileName = "" + (fileName + "_");
                                 }
-                                album = "" + (album + musicFilesList.Items[i].SubItems[2].Text);
+                                fileName = "" + (fileName + musicFilesList.Items[i].SubItems[2].Text);
                             }
                         }
 
-                        if (album.Length > 0)
+                        if (fileName.Length > 0)
                         {
-                            album = "" + (album + "_");
+                            fileName = "" + (fileName + "_");
                         }
 
-                        album = "" + (album + musicFilesList.Items[i].SubItems[0].Text);
-                        album = this.ConvertToSafeName(album);
+                        fileName = "" + (fileName + musicFilesList.Items[i].SubItems[0].Text);
+                        fileName = this.ConvertToSafeName(fileName);
                         // The extension is added after ConvertToSafeName, so its dot is kept and
                         // the name part cannot swallow it.
-                        album = "" + (album + Path.GetExtension(sourceFiles[c]));
-                        targetFiles[c] = "" + ((musicFolder + dir) + album);
+                        fileName = "" + (fileName + Path.GetExtension(sourceFiles[c]));
+                        targetFiles[c] = "" + ((musicFolder + dir) + fileName);
                         c = c + 1;
                     }
                 }
