@@ -917,7 +917,7 @@ namespace IPodCopy
             // The count message shows from the first file found.
             if (videoFilesList.Items.Count > 0 || musicFilesList.Items.Count > 0)
             {
-                ShowMessage(("" + (musicFilesList.Items.Count + videoFilesList.Items.Count)) + " files were found");
+                ShowMessage((musicFilesList.Items.Count + videoFilesList.Items.Count) + " files were found");
             }
         } // addObjectUI
 
@@ -987,7 +987,7 @@ namespace IPodCopy
                 {
                     // An untitled video is named by its position in the list, for example
                     // "video_4". The copy uses this name as the target file name.
-                    title = "" + ("video_" + (videoFilesList.Items.Count + 1));
+                    title = "video_" + (videoFilesList.Items.Count + 1);
                 }
                 else
                 {
@@ -1000,7 +1000,7 @@ namespace IPodCopy
                 double size = fs.Length / (1024.0 * 1024);
                 fs.Close();
                 newItem = new ListViewItem(title);
-                newItem.SubItems.Add(("" + size.ToString("F2")) + " Mb");
+                newItem.SubItems.Add(size.ToString("F2") + " Mb");
                 newItem.Tag = path;
                 newItem.Checked = true;
                 videoFilesList.Items.Add(newItem);
@@ -1258,11 +1258,11 @@ namespace IPodCopy
                             // name is "A_B_T" plus the extension.
                             if (createDirForArtist)
                             {
-                                dir = "" + (dir + ("" + (this.ConvertToSafeName(musicFilesList.Items[i].SubItems[1].Text) + "\\")));
+                                dir = dir + this.ConvertToSafeName(musicFilesList.Items[i].SubItems[1].Text) + "\\";
                             }
                             else
                             {
-                                fileName = "" + (fileName + musicFilesList.Items[i].SubItems[1].Text);
+                                fileName = fileName + musicFilesList.Items[i].SubItems[1].Text;
                             }
                         } // if musicFilesList.Items
 
@@ -1270,29 +1270,29 @@ namespace IPodCopy
                         {
                             if (createDirForAlbum)
                             {
-                                dir = "" + (dir + ("" + (this.ConvertToSafeName(musicFilesList.Items[i].SubItems[2].Text) + "\\")));
+                                dir = dir + this.ConvertToSafeName(musicFilesList.Items[i].SubItems[2].Text) + "\\";
                             }
                             else
                             {
                                 if (fileName.Length > 0)
                                 {
-                                    fileName = "" + (fileName + "_");
+                                    fileName = fileName + "_";
                                 }
-                                fileName = "" + (fileName + musicFilesList.Items[i].SubItems[2].Text);
+                                fileName = fileName + musicFilesList.Items[i].SubItems[2].Text;
                             }
                         }
 
                         if (fileName.Length > 0)
                         {
-                            fileName = "" + (fileName + "_");
+                            fileName = fileName + "_";
                         }
 
-                        fileName = "" + (fileName + musicFilesList.Items[i].SubItems[0].Text);
+                        fileName = fileName + musicFilesList.Items[i].SubItems[0].Text;
                         fileName = this.ConvertToSafeName(fileName);
                         // The extension is added after ConvertToSafeName, so its dot is kept and
                         // the name part cannot swallow it.
-                        fileName = "" + (fileName + Path.GetExtension(sourceFiles[c]));
-                        targetFiles[c] = "" + ((musicFolder + dir) + fileName);
+                        fileName = fileName + Path.GetExtension(sourceFiles[c]);
+                        targetFiles[c] = musicFolder + dir + fileName;
                         c = c + 1;
                     }
                 }
@@ -1304,8 +1304,8 @@ namespace IPodCopy
                         sourceFiles[c] = ((string)(videoFilesList.Items[i].Tag));
                         file = videoFilesList.Items[i].SubItems[0].Text;
                         file = this.ConvertToSafeName(file);
-                        file = "" + (file + Path.GetExtension(sourceFiles[c]));
-                        targetFiles[c] = "" + (videoFolder + file);
+                        file = file + Path.GetExtension(sourceFiles[c]);
+                        targetFiles[c] = videoFolder + file;
                         c = c + 1;
                     }
                 }
@@ -1386,7 +1386,7 @@ namespace IPodCopy
                 catch (Exception ex)
                 {
                     e = ex;
-                    MessageBox.Show("" + (e.Message + (": " + target)));
+                    MessageBox.Show(e.Message + ": " + target);
                 }
                 finally
                 {
