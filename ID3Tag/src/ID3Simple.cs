@@ -91,7 +91,7 @@ namespace ID3Tag
             // text.
             for (int i = 0; i < len; i++)
             {
-                bytes[i] = Convert.ToByte((byte)*(value + i));
+                bytes[i] = (byte)*(value + i);
             }
 
             Encoding utf8 = Encoding.UTF8;
@@ -110,7 +110,7 @@ namespace ID3Tag
             byte[] bytes = new byte[len];
             for (int i = 0; i < len; i++)
             {
-                bytes[i] = Convert.ToByte((byte)*(value + i));
+                bytes[i] = (byte)*(value + i);
             }
 
             Encoding utf16be = Encoding.BigEndianUnicode;
