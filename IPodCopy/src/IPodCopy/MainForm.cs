@@ -133,7 +133,7 @@ namespace IPodCopy
                 {
                     // The ad index starts at a value reduced modulo the link count, so it is
                     // always a valid index.
-                    adIterator = (int)(Clock.GetCurrentTime(0) % Advertising.m_AdLink.Length);
+                    adIterator = Clock.GetCurrentTime(0) % Advertising.m_AdLink.Length;
                 }
                 ID3Simple.InitQT();
                 // This is set only after everything succeeds. Any exception before it disposes the
@@ -981,7 +981,7 @@ namespace IPodCopy
 
             tag = new ID3Simple(path);
 
-            if ((object)tag != null)
+            if (tag != null)
             {
                 if (String.IsNullOrEmpty(tag.getTitle()))
                 {
@@ -1201,7 +1201,7 @@ namespace IPodCopy
             {
                 // Each listed character becomes a dot. "AC/DC" becomes "AC.DC", and a backslash
                 // can no longer add a folder level.
-                name = name.Replace(separators[i].ToString(), ".");
+                name = name.Replace(separators[i], ".");
             }
 
             // A name made only of spaces and dots becomes "_". Otherwise a folder or file name
@@ -1364,7 +1364,7 @@ namespace IPodCopy
                 MessageBox.Show(e.Message + ": " + target);
             }
 
-            if ((object)to != null && (object)from != null)
+            if (to != null && from != null)
             {
                 try
                 {
@@ -1642,7 +1642,7 @@ namespace IPodCopy
                 adIterator = 0;
             }
 
-            productAd.Text = (string)(Advertising.m_AdText.GetValue(adIterator));
+            productAd.Text = Advertising.m_AdText[adIterator];
         } // ShowAd
 
         private void changeAdTimer_Tick(object sender, EventArgs e)
@@ -1663,7 +1663,7 @@ namespace IPodCopy
 
         private void productAd_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start((string)(Aldato.Advertising.m_AdLink.GetValue(adIterator)));
+            System.Diagnostics.Process.Start(Aldato.Advertising.m_AdLink[adIterator]);
         }
 
         private void SetVideoFilter()
