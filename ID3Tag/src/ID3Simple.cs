@@ -101,8 +101,7 @@ namespace ID3Tag
             byte[] utf16bytes = Encoding.Convert(utf8, utf16, bytes);
             char[] utf16chars = new char[utf16.GetCharCount(utf16bytes, 0, utf16bytes.Length)];
             utf16.GetChars(utf16bytes, 0, utf16bytes.Length, utf16chars, 0);
-            String result = new String(utf16chars);
-            return result;
+            return new String(utf16chars);
         }
 
         private unsafe String Utf16BE2String(sbyte* value, int len)
@@ -118,8 +117,7 @@ namespace ID3Tag
             byte[] utf16bytes = Encoding.Convert(utf16be, utf16, bytes);
             char[] utf16chars = new char[utf16.GetCharCount(utf16bytes, 0, utf16bytes.Length)];
             utf16.GetChars(utf16bytes, 0, utf16bytes.Length, utf16chars, 0);
-            String result = new String(utf16chars);
-            return result;
+            return new String(utf16chars);
         }
     }
 }
