@@ -184,7 +184,6 @@ namespace Aldato
             string sCmd=null;
             string sKey;
             bool bNewVersion=false;
-            WebException eErr=null;
             sData = "";
             // 604800 seconds is one week. Because m_bHttpError is static, one failed request stops
             // every later check in this process, for all instances.
@@ -239,8 +238,7 @@ namespace Aldato
                     }
                     catch (WebException ex)
                     {
-                        eErr = ex;
-                        MessageBox.Show("Error occurred while trying to check for update: "+eErr.Message);
+                        MessageBox.Show("Error occurred while trying to check for update: "+ex.Message);
                         m_bHttpError = true;
                     }
                 }
