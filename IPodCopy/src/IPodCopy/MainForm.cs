@@ -151,11 +151,9 @@ namespace IPodCopy
 
         public static void MyException(Object sender, UnhandledExceptionEventArgs args)
         {
-            System.Exception e = null;
-
             //Cast the value of the ExceptionObject property to an
             //exception object.
-            e = args.ExceptionObject as System.Exception;
+            System.Exception e = args.ExceptionObject as System.Exception;
 			MessageBox.Show(e.Message);
         } // MyException
 
@@ -1013,25 +1011,20 @@ namespace IPodCopy
                     foundVideoFiles[videoFilesList.Items.Count - 1] = newItem;
                 }
             }
-
-            return;
         } // addVideo
 
         private bool isFormat(string path, string[] ext)
         {
             bool retVal = false;
-            string[] arrayExt = null;
             string pathExt = null;
-            string formatExt = null;
 
             // The extension is lowercased to match the lowercase lists, so ".MP3" counts as music.
             pathExt = Path.GetExtension(path).ToLower();
 
             // The loop has no early exit, so every extension is compared. The result is true if
             // any one of them matches.
-            foreach (string formatExt_loopVariable in ext)
+            foreach (string formatExt in ext)
             {
-                formatExt = formatExt_loopVariable;
                 if (pathExt == formatExt)
                 {
                     retVal = true;
@@ -1093,7 +1086,6 @@ namespace IPodCopy
             string[] filesAndDirs = null;
             string[] musicExt = null;
             string[] videoExt = null;
-            Exception e = null;
 
             try
             {
@@ -1130,9 +1122,8 @@ namespace IPodCopy
                     }
                 }
             }
-			catch (Exception ex)
+			catch (Exception e)
 			{
-				e = ex;
 				MessageBox.Show(e.Message);
 			}
 
@@ -1212,8 +1203,7 @@ namespace IPodCopy
                 name = "_";
             }
 
-            string retName = name;
-            return retName;
+            return name;
         } // ConvertToSafeName
 
 
@@ -1348,7 +1338,6 @@ namespace IPodCopy
             int bytesRead = 0;
             int bufferSize = 0;
             bool complete = false;
-            Exception e = null;
 
 			FileStream from = new FileStream(source, FileMode.Open, FileAccess.Read);
 			to = null;
@@ -1357,9 +1346,8 @@ namespace IPodCopy
             {
                 to = new FileStream(target, FileMode.Create);
             }
-            catch (Exception ex)
+            catch (Exception e)
             {
-                e = ex;
                 from.Close();
                 MessageBox.Show(e.Message + ": " + target);
             }
@@ -1383,9 +1371,8 @@ namespace IPodCopy
                     while (!(bytesRead <= 0 || stopRequest));
                     complete = from.Position == from.Length;
                 }
-                catch (Exception ex)
+                catch (Exception e)
                 {
-                    e = ex;
                     MessageBox.Show(e.Message + ": " + target);
                 }
                 finally
@@ -1426,8 +1413,6 @@ namespace IPodCopy
 
         private void SafeCopyFile(string source, string target)
 		{
-
-			Exception e = null;
             if (File.Exists(source))
             {
                 try
@@ -1451,9 +1436,8 @@ namespace IPodCopy
                         Thread.Sleep(400);
                     }
                 }
-                catch (Exception ex)
+                catch (Exception e)
                 {
-                    e = ex;
                     MessageBox.Show(e.Message);
                 }
             }
@@ -1652,8 +1636,7 @@ namespace IPodCopy
 
         public System.Drawing.Icon getAppIcon()
         {
-            System.Drawing.Icon retIcon = Icon;
-            return retIcon;
+            return Icon;
         } // getAppIcon
 
         private void aldatoLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
